@@ -20,7 +20,7 @@ namespace DJMsCrm_COM_Object
         const string ERR_MSG_NO_ENTITY_VALUE = "Internal error: The entity name was not supplied.";
 
         string m_strExceptionMsg;
-        private bool success = true;
+        private bool success = false;
         private CrmService service;
         private MetadataService metaservice;
 
@@ -81,6 +81,7 @@ namespace DJMsCrm_COM_Object
                 // caught below and marks the object as not connected.
                 WhoAmIRequest userrequest = new WhoAmIRequest();
                 WhoAmIResponse userresponse = (WhoAmIResponse)service.Execute(userrequest);
+                success = true;
             }
 
             catch (WebException wex)
@@ -100,7 +101,7 @@ namespace DJMsCrm_COM_Object
                 m_strExceptionMsg = "No connection to server established.\n" + sex.Detail.InnerText;
                 return false;
             }
-            // A successful connection returns the current flag value instead of a literal true.
+            // The answered WhoAmI call above has set the flag.
             return success;
         }
 
@@ -386,7 +387,6 @@ namespace DJMsCrm_COM_Object
                                 cs.Attributes[j] = attribute.Name;
                                 writer.WriteElementString("Type", attribute.Type.ToString());
                                 writer.WriteElementString("DisplayName", attribute.DisplayName);
-                                writer.WriteElementString("Description", attribute.IsCustomField.ToString());
                                 writer.WriteElementString("IsCustomField", attribute.IsCustomField.ToString());
                                 writer.WriteElementString("RequiredLevel", attribute.RequiredLevel.ToString());
                                 writer.WriteElementString("ValidForCreate", attribute.ValidForCreate.ToString());
@@ -775,6 +775,116 @@ namespace DJMsCrm_COM_Object
             else
                 crmint.Value = Int32.Parse(val);
             prop.Value = crmint;
+            return prop;
+        }
+
+        /// <summary>
+        /// Create the CRM Customer Property
+        /// </summary>
+        /// <param name="name">Name of the property</param>
+        /// <param name="val">value of property read from xml file</param>
+        /// <returns>CustomerProperty</returns>
+        private static CustomerProperty CreateCustomerProperty(string name, string nil, string val)
+        {
+            CustomerProperty prop = new CustomerProperty();
+            prop.Name = name;
+            Customer crmcust = new Customer();
+            if (nil != null && nil.Equals("true"))
+            {
+                crmcust.IsNull = true;
+                crmcust.IsNullSpecified = true;
+            }
+            else
+                crmcust.Value = new Guid(val);
+            prop.Value = crmcust;
+            return prop;
+        }
+
+        /// <summary>
+        /// Create the CRM Lookup Property
+        /// </summary>
+        /// <param name="name">Name of the property</param>
+        /// <param name="val">value of property read from xml file</param>
+        /// <returns>LookupProperty</returns>
+        private static LookupProperty CreateLookupProperty(string name, string nil, string val)
+        {
+            LookupProperty prop = new LookupProperty();
+            prop.Name = name;
+            Lookup crmlook = new Lookup();
+            if (nil != null && nil.Equals("true"))
+            {
+                crmlook.IsNull = true;
+                crmlook.IsNullSpecified = true;
+            }
+            else
+                crmlook.Value = new Guid(val);
+            prop.Value = crmlook;
+            return prop;
+        }
+
+        /// <summary>
+        /// Create the CRM Owner Property
+        /// </summary>
+        /// <param name="name">Name of the property</param>
+        /// <param name="val">value of property read from xml file</param>
+        /// <returns>OwnerProperty</returns>
+        private static OwnerProperty CreateOwnerProperty(string name, string nil, string val)
+        {
+            OwnerProperty prop = new OwnerProperty();
+            prop.Name = name;
+            Owner crmown = new Owner();
+            if (nil != null && nil.Equals("true"))
+            {
+                crmown.IsNull = true;
+                crmown.IsNullSpecified = true;
+            }
+            else
+                crmown.Value = new Guid(val);
+            prop.Value = crmown;
+            return prop;
+        }
+
+        /// <summary>
+        /// Create the CRM Key Property
+        /// </summary>
+        /// <param name="name">Name of the property</param>
+        /// <param name="val">value of property read from xml file</param>
+        /// <returns>KeyProperty</returns>
+        private static KeyProperty CreateKeyProperty(string name, string nil, string val)
+        {
+            KeyProperty prop = new KeyProperty();
+            prop.Name = name;
+            Key crmkey = new Key();
+            if (nil != null && nil.Equals("true"))
+            {
+                crmkey.IsNull = true;
+                crmkey.IsNullSpecified = true;
+            }
+            else
+                crmkey.Value = new Guid(val);
+            prop.Value = crmkey;
+            return prop;
+        }
+
+        /// <summary>
+        /// Create the CRM UniqueIdentifier Property
+        /// </summary>
+        /// <param name="name">Name of the property</param>
+        /// <param name="val">value of property read from xml file</param>
+        /// <returns>UniqueIdentifierProperty</returns>
+        private static UniqueIdentifierProperty CreateUniqueIdentifierProperty(string name, string nil, string val)
+        {
+            UniqueIdentifierProperty prop = new UniqueIdentifierProperty();
+            prop.Name = name;
+            UniqueIdentifier crmuid = new UniqueIdentifier();
+            if (nil != null && nil.Equals("true"))
+            {
+                crmuid.IsNull = true;
+                crmuid.IsNullSpecified = true;
+            }
+            else
+                crmuid.Value = new Guid(val);
+            prop.Value = crmuid;
             return prop;
         }
 
