@@ -76,7 +76,7 @@ namespace DJMsCrmComObj3.CrmSdk
      XmlInclude(typeof(CrmNumberProperty)), XmlInclude(typeof(PicklistProperty)), XmlInclude(typeof(StateProperty)),
      XmlInclude(typeof(StatusProperty)), XmlInclude(typeof(EntityNameReferenceProperty)), XmlInclude(typeof(CustomerProperty)),
      XmlInclude(typeof(LookupProperty)), XmlInclude(typeof(OwnerProperty)), XmlInclude(typeof(KeyProperty)),
-     XmlInclude(typeof(UniqueIdentifierProperty))]
+     XmlInclude(typeof(UniqueIdentifierProperty)), XmlInclude(typeof(DynamicEntityArrayProperty))]
     public abstract class Property
     {
         [XmlAttribute]
@@ -99,6 +99,7 @@ namespace DJMsCrmComObj3.CrmSdk
     public class OwnerProperty : Property { public Owner Value; }
     public class KeyProperty : Property { public Key Value; }
     public class UniqueIdentifierProperty : Property { public UniqueIdentifier Value; }
+    public class DynamicEntityArrayProperty : Property { public DynamicEntity[] Value; }
 
     // Each value sends IsNull only when IsNullSpecified is set, the serializer's rule for a
     // member named XSpecified.

@@ -195,9 +195,10 @@ namespace DJMsCrm_COM_Object
                         string attrnil = reader.GetAttribute("nil");
                         string attrtype = reader.GetAttribute("type");
                         // The reader moves onto the element's child node so that reader.Value
-                        // returns the text content. For a self-closing element this moves to the
-                        // next node instead.
-                        reader.Read();
+                        // returns the text content. A self-closing element has none, so the
+                        // reader stays on it and the value is empty.
+                        if (!reader.IsEmptyElement)
+                            reader.Read();
 
                         Property prop = getProperty(attrname, attrtype, attrnil, reader.Value);
                         if (prop != null)
@@ -373,6 +374,10 @@ namespace DJMsCrm_COM_Object
 
                             writer.WriteStartElement("Attributes");
 
+                            // Entities asked for without their attributes come without the list.
+                            if (entity.Attributes == null)
+                                entity.Attributes = new AttributeMetadata[0];
+
                             // The column set is filled with every attribute name of the current
                             // entity as the loop runs, and it is rebuilt for each entity.
                             cs.Attributes = new string[entity.Attributes.Length];
@@ -513,7 +518,7 @@ namespace DJMsCrm_COM_Object
                     }
                 case "PartyList":
                     {
-                        return CreatePicklistProperty(name, nil, val);
+                        return CreatePartyListProperty(name, nil, val);
                     }
                 case "Picklist":
                     {
@@ -712,6 +717,30 @@ namespace DJMsCrm_COM_Object
             else
                 crmpt.Value = Int32.Parse(val);
             prop.Value = crmpt;
+            return prop;
+        }
+
+        /// <summary>
+        /// Create the CRM party list Property
+        /// </summary>
+        /// <param name="name">Name of the property</param>
+        /// <param name="val">id of the party read from xml file</param>
+        /// <returns>DynamicEntityArrayProperty</returns>
+        private static DynamicEntityArrayProperty CreatePartyListProperty(string name, string nil, string val)
+        {
+            DynamicEntityArrayProperty prop = new DynamicEntityArrayProperty();
+            prop.Name = name;
+            // A nil party list is sent empty. Otherwise the value is the id of the one party,
+            // sent as an activity party that looks it up.
+            if (nil != null && nil.Equals("true"))
+                prop.Value = new DynamicEntity[0];
+            else
+            {
+                DynamicEntity party = new DynamicEntity();
+                party.Name = "activityparty";
+                party.Properties = new Property[] { CreateLookupProperty("partyid", nil, val) };
+                prop.Value = new DynamicEntity[] { party };
+            }
             return prop;
         }
 
@@ -934,10 +963,10 @@ namespace DJMsCrm_COM_Object
         {
             try
             {
-                // The reader is closed before the writer, so if the writer was never opened, the
-                // reader is already closed before that step throws.
+                // The writer is not open yet when the first fetch closes its input file.
                 m_strmReader.Close();
-                m_strmWriter.Close();
+                if (m_strmWriter != null)
+                    m_strmWriter.Close();
             }
             catch (Exception ex)
             {

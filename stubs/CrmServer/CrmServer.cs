@@ -147,9 +147,9 @@ namespace CrmServerStub
                     foreach (XmlElement entity in schema.SelectNodes("/m:Metadata/m:Entities/m:EntityMetadata", nsm))
                     {
                         XmlElement copy = (XmlElement)entity.CloneNode(true);
-                        // Describe reads the list's length for every entity, so it stays, empty.
+                        // Without IncludeAttributes no attribute list is sent.
                         if (!withAttributes)
-                            copy.SelectSingleNode("m:Attributes", nsm).InnerXml = "";
+                            copy.RemoveChild(copy.SelectSingleNode("m:Attributes", nsm));
                         copy.WriteTo(w);
                     }
                     w.WriteEndElement();

@@ -88,7 +88,7 @@ namespace DJMsCrmComObj3.Tests
                 { "Boolean", "true" }, { "Customer", Guid.NewGuid().ToString() }, { "DateTime", "2026-01-02T03:04:05" },
                 { "Decimal", "1.2345" }, { "EntityNameReference", "contact" }, { "Float", "1.5" }, { "Integer", "7" },
                 { "Lookup", Guid.NewGuid().ToString() }, { "Memo", "a long note" }, { "Money", "99.95" },
-                { "Owner", Guid.NewGuid().ToString() }, { "PartyList", "3" }, { "Picklist", "2" }, { "PrimaryKey", key },
+                { "Owner", Guid.NewGuid().ToString() }, { "PartyList", Guid.NewGuid().ToString() }, { "Picklist", "2" }, { "PrimaryKey", key },
                 { "State", "Active" }, { "Status", "1" }, { "String", "Every Type Ltd" },
                 { "UniqueIdentifier", Guid.NewGuid().ToString() } };
             string file = "";
@@ -97,7 +97,7 @@ namespace DJMsCrmComObj3.Tests
                 string name = fields[i, 0] == "PrimaryKey" ? "accountid" : "f" + fields[i, 0];
                 file += "<" + name + " type=\"" + fields[i, 0] + "\">" + fields[i, 1] + "</" + name + ">\n";
             }
-            file += "<fnil type=\"Integer\" nil=\"true\"/>";
+            file += "<fnil type=\"Integer\" nil=\"true\"/><fafter type=\"String\">after</fafter>";
 
             Assert.Equal("{" + key.ToUpper() + "}", Insert(crm, file));
             XmlNode result = CrmFixture.FetchAccounts(crm, "accountid", key).SelectSingleNode("/resultset/result");
@@ -105,6 +105,7 @@ namespace DJMsCrmComObj3.Tests
                 if (fields[i, 0] != "PrimaryKey")
                     Assert.Equal(fields[i, 1], result["f" + fields[i, 0]].InnerText);
             Assert.Equal("", result["fnil"].InnerText);
+            Assert.Equal("after", result["fafter"].InnerText);
         }
 
         [Fact]
