@@ -90,7 +90,7 @@ namespace DJMsCrm_COM_Object
                 // later. Clearing it here makes every later call fail until a connection attempt
                 // succeeds.
                 success = false;
-                m_strExceptionMsg = "No connection to server established.\n" + wex.Message;
+                m_strExceptionMsg = ERR_MSG_NO_CONNECTION + "\n" + wex.Message;
                 return false;
             }
             catch (System.Web.Services.Protocols.SoapException sex)
@@ -98,7 +98,7 @@ namespace DJMsCrm_COM_Object
                 success = false;
                 // The SOAP fault detail carries the server's own explanation, which is more useful
                 // to the calling program than the generic fault message.
-                m_strExceptionMsg = "No connection to server established.\n" + sex.Detail.InnerText;
+                m_strExceptionMsg = ERR_MSG_NO_CONNECTION + "\n" + sex.Detail.InnerText;
                 return false;
             }
             // The answered WhoAmI call above has set the flag.
