@@ -246,13 +246,13 @@ namespace DJMsCrm_COM_Object
                 m_strExceptionMsg = sex.Message + sex.Detail.InnerText;
                 return false;
             }
-            catch (System.FormatException fxml)
+            catch (System.FormatException fex)
             {
                 // A FormatException comes from parsing a numeric field value in the input file. No
                 // server code exists for it, so "N/A" is returned as the code.
                 errcode = "N/A";
-                errmsg = fxml.Message;
-                m_strExceptionMsg = fxml.Message;
+                errmsg = fex.Message;
+                m_strExceptionMsg = fex.Message;
                 return false;
             }
 
@@ -356,10 +356,10 @@ namespace DJMsCrm_COM_Object
                         EntityMetadata entity = metadata.Entities[i];
                         if (!bSingleEntity || entity.Name.CompareTo(strEntityName) == 0)
                         {
-                            string strti = entity.Description;
+                            string strDescription = entity.Description;
                             // Entities whose description marks them as internal are left out of
                             // the output.
-                            if (strti != null && strti.StartsWith("For internal use only"))
+                            if (strDescription != null && strDescription.StartsWith("For internal use only"))
                                 continue;
 
                             writer.WriteStartElement("Entity");
